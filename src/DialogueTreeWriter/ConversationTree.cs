@@ -68,19 +68,19 @@ public class ConversationTree
         // Dialogue no longer branches, therefore it simply goes to the DefaultNext
         if (CurrentDialogue != null)
         {
-
+            CurrentId = CurrentDialogue.DefaultNext;
             CurrentGame = Games.Find(x => x.Id == CurrentDialogue.DefaultNext);
             CurrentDialogue = Dialogue.Find(x => x.Id == CurrentDialogue.DefaultNext);
         }
         // Gameline no longer branches, therefore it simply goes to the DefaultNext
         else if (CurrentGame != null)
         {
+            CurrentId = CurrentGame.DefaultNext;
             CurrentDialogue = Dialogue.Find(x => x.Id == CurrentGame.DefaultNext);
             CurrentGame = Games.Find(x => x.Id == CurrentGame.DefaultNext);
         }
 
-        // Increment CurrentId
-        return ++CurrentId;
+        return CurrentId;
     }
 
     /// <summary>
@@ -111,6 +111,7 @@ public class ConversationTree
     {
         CurrentDialogue = Dialogue.Find(x => x.Id == LineIndex);
         CurrentGame = Games.Find(x => x.Id == LineIndex);
+        CurrentId = LineIndex;
         return LineIndex;
     }
 
@@ -135,8 +136,8 @@ public class ConversationTree
     public void SetToLastInTree()
     {
         // Always start at the END for now.
-        CurrentDialogue = Dialogue.Last();
-        CurrentGame = Games.Last();
+        CurrentDialogue = Dialogue.LastOrDefault();
+        CurrentGame = Games.LastOrDefault();
     }
 
     /// <summary>
