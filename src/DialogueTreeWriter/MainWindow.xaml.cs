@@ -115,7 +115,7 @@ namespace DialogueWriter
                     if (answer == null)
                     {
                         List<Reply> validReplies = conTree.CurrentDialogue.Neighbors.FindAll(x => x.Source == conTreeIndex);
-                        if (validReplies.Count >= 3)
+                        if (validReplies.Count > 0)
                         {
                             conTree.CurrentDialogue.Neighbors.Remove(validReplies[0]);
                         }
@@ -134,7 +134,7 @@ namespace DialogueWriter
                 {
                     if(!conTree.CurrentGame.Replies.ContainsKey(GameLine.TranslateStringToFlags(Reply1Flag.Text)))
                     {
-                        if(conTree.CurrentGame.Replies.Count >= 3)
+                        if(conTree.CurrentGame.Replies.Count > 0)
                         {
                             conTree.CurrentGame.Replies.Remove(conTree.CurrentGame.Replies.Keys.ElementAt(0));
                         }
@@ -163,7 +163,7 @@ namespace DialogueWriter
                     if (answer == null)
                     {
                         var validReplies = conTree.CurrentDialogue.Neighbors.FindAll(x => x.Source == conTreeIndex);
-                        if (validReplies.Count >= 3)
+                        if (validReplies.Count > 1)
                         {
                             conTree.CurrentDialogue.Neighbors.Remove(validReplies[1]);
                         }
@@ -182,7 +182,7 @@ namespace DialogueWriter
                 {
                     if (!conTree.CurrentGame.Replies.ContainsKey(GameLine.TranslateStringToFlags(Reply2Flag.Text)))
                     {
-                        if (conTree.CurrentGame.Replies.Count >= 3)
+                        if (conTree.CurrentGame.Replies.Count > 1)
                         {
                             conTree.CurrentGame.Replies.Remove(conTree.CurrentGame.Replies.Keys.ElementAt(1));
                         }
@@ -436,18 +436,15 @@ namespace DialogueWriter
             if (!string.IsNullOrEmpty(x))
             {
                 conTree = JsonConvert.DeserializeObject<ConversationTree>(x);
-                if (conTree.Dialogue.Count == 0)
+                if (FindItem(0) == null)
                 {
-                    conTree.Dialogue.Add(new DialogueLine(0u, "", "", false));
+                    conTree.Dialogue.Insert(0, new DialogueLine(0u, "", "", false));
                     conTree.Dialogue[0].Background = "";
                     conTree.Dialogue[0].SoundEffect = "";
                 }
-                conTree.CurrentDialogue = conTree.Dialogue[0];
-                currentLine = conTree.CurrentDialogue;
                 conTree.CurrentId = 0;
                 conTreeIndex = 0;
-                IsAGame.IsChecked = false;
-                DialogueMode();
+                SetDataContext(0);
                 FindReplies();
                 DataContext = currentLine;
                 MessageBox.Show($"Successfully loaded in the information we need!");
