@@ -407,13 +407,12 @@ public class ConversationTree
         public static PlatformingGameBehavior.UpDownFlags TranslateStringToFlags(string StringToTranslate)
         {
             PlatformingGameBehavior.UpDownFlags tempFlags = PlatformingGameBehavior.UpDownFlags.None;
-            uint shifter = 1;
 
             for(int x = 0; x < StringToTranslate.Length; x++)
             {
                 if(StringToTranslate[x] == '1')
                 {
-                    tempFlags = tempFlags | (UpDownFlags)(shifter << x);
+                    tempFlags = tempFlags | (UpDownFlags)(1 << x);
                 }
             }
 
