@@ -292,7 +292,7 @@ namespace DialogueWriter
 
         Line FindItem(int i)
         {
-            return conTree.Dialogue.Find(x => x.Id == i) == null ? (Line)conTree.Games.Find(x => x.Id == i) : (Line)conTree.Dialogue.Find(x => x.Id == i);
+            return conTree.Dialogue.Find(x => x.Id == i) == null ? conTree.Games.Find(x => x.Id == i) : conTree.Dialogue.Find(x => x.Id == i);
         }
 
         void FindReplies()
